@@ -36,4 +36,4 @@ public sealed record Upload(
 public sealed record LinkRequest(string Code, string Machine, string Os, string App);
 
 /// <summary>Who an account says it is.</summary>
-public sealed record AccountLabel(string Name, string Email);
+public sealed record AccountLabel(string? Name, string? Email);

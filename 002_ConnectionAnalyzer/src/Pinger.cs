@@ -23,7 +23,7 @@ public sealed partial class Pinger(string serverHost)
     /// <summary>
     /// Stays null until the first lookup succeeds; until then the "server" target reads as lost.
     /// </summary>
-    private IPAddress server;
+    private IPAddress? server;
 
     private IPAddress? gateway;
 
@@ -37,10 +37,13 @@ public sealed partial class Pinger(string serverHost)
         // reading as lost instead of dropping out of the round.
         this.gateway = CurrentGateway() ?? this.gateway;
 
+        // CONNECTION_ANALYZER_PING_AT, when set, is pinged for both public targets instead, so that a run or a test
+        // stays on this computer.
+        var pingAt = Environment.GetEnvironmentVariable("CONNECTION_ANALYZER_PING_AT");
         var targets = new Dictionary<string, IPAddress?>
         {
-            ["cloudflare"] = IPAddress.Parse("1.1.1.1"),
-            ["google"] = IPAddress.Parse("8.8.8.8"),
+            ["cloudflare"] = IPAddress.Parse(pingAt ?? "1.1.1.1"),
+            ["google"] = IPAddress.Parse(pingAt ?? "8.8.8.8"),
             ["server"] = this.server,
         };
         if (this.gateway is not null)
