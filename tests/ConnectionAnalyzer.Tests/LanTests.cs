@@ -19,10 +19,9 @@ public class LanTests
         var websites = new List<Website>();
         foreach (var code in new[] { "1", "2" })
         {
-            var store = Running.NewStore();
-            websites.Add(new Website(store, "test"));
-            await websites[^1].LinkAsync(site.Address, code);
-            monitors.Add(new Monitor(store, websites[^1], raw: false));
+            var (store, website) = await site.LinkedAsync(code);
+            websites.Add(website);
+            monitors.Add(new Monitor(store, website, raw: false));
         }
 
         using var stop = new CancellationTokenSource();

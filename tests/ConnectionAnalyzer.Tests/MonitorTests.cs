@@ -8,9 +8,8 @@ public class MonitorTests
     public async Task ARunQueuesItsRoundsAndAnInternetOutageWhichTheNextRunUploads()
     {
         using var site = new Running("--code", "1111=Home");
-        var store = Running.NewStore();
-        using var website = new Website(store, "test");
-        await website.LinkAsync(site.Address, "1111");
+        var (store, website) = await site.LinkedAsync("1111");
+        using var _ = website;
 
         var monitor = new Monitor(store, website, raw: true);
         var outages = new List<Outage>();

@@ -27,6 +27,15 @@ internal sealed class Running : IDisposable
     /// <summary>What the stand-in has printed so far.</summary>
     public string Log => log.ToString();
 
+    /// <summary>A new store and its website, linked to this site by the code.</summary>
+    public async Task<(Store Store, Website Website)> LinkedAsync(string code)
+    {
+        var store = NewStore();
+        var website = new Website(store, "test");
+        await website.LinkAsync(Address, code);
+        return (store, website);
+    }
+
     /// <summary>A store on a new folder of its own.</summary>
     public static Store NewStore() => new(Path.Combine(Path.GetTempPath(), "connection-analyzer-tests", Guid.NewGuid().ToString()));
 

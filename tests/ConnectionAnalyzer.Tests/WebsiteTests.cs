@@ -29,9 +29,8 @@ public class WebsiteTests
     public async Task UploadSendsTheQueuesInPagesAndA401UnlinksKeepingThem()
     {
         using var site = new Running("--code", "1=Home");
-        var store = Running.NewStore();
-        using var website = new Website(store, "test");
-        await website.LinkAsync(site.Address, "1");
+        var (store, website) = await site.LinkedAsync("1");
+        using var _ = website;
         store.Add(Enumerable.Range(0, 601).Select(Row));
         store.Add([new Outage("router", 1, 2)]);
 
@@ -52,9 +51,8 @@ public class WebsiteTests
     public async Task UnlinkForgetsTheLoginHereAndAtTheSite()
     {
         using var site = new Running("--code", "1=Home");
-        var store = Running.NewStore();
-        using var website = new Website(store, "test");
-        await website.LinkAsync(site.Address, "1");
+        var (store, website) = await site.LinkedAsync("1");
+        using var _ = website;
         var login = store.Load();
 
         await website.UnlinkAsync();
