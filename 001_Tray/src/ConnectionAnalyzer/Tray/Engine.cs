@@ -51,7 +51,7 @@ public sealed class Engine : ISource
             _recent.Outages().Take(MostOutages).ToList(), Running ? _tests?.Now : null);
     }
 
-    public Task<State> ReadAsync() => Task.FromResult(State());
+    public Task<State?> ReadAsync() => Task.FromResult<State?>(State());
 
     public async Task<string> LinkAsync(string code)
     {
@@ -110,7 +110,7 @@ public sealed class Engine : ISource
         _problem = null;
 
         // A fault that ends the measuring is shown in the window instead of ending the program.
-        var monitor = new Monitor(_store, _website, measureTarget: false);
+        var monitor = new Monitor(_store, _website, raw: false);
         _tests = monitor.Tests;
 
         monitor.Probed += _recent.Add;

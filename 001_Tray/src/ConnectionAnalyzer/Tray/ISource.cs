@@ -12,7 +12,7 @@ public interface ISource
     /// <summary>
     /// Status reads a null State as the background service not running.
     /// </summary>
-    Task<State> ReadAsync();
+    Task<State?> ReadAsync();
     Task<string> LinkAsync(string code);
     Task MeasureAsync(bool on);
     Task StopTestAsync();

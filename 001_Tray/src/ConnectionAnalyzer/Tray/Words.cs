@@ -13,7 +13,7 @@ public static class Words
     /// The status line at the top of the tray window: the same three
     /// words as the colour of the icon, with when it started. The
     /// colour never stands alone.
-    public static (Health Health, string Line) Status(State state)
+    public static (Health Health, string Line) Status(State? state)
     {
         // A null state is checked first and reads as the background service not running.
         if (state is null)
