@@ -72,7 +72,8 @@ public sealed class TrayApp : ApplicationContext
         menu.Items.Add(_measureItem);
         // The service goes on measuring when the icon closes.
         menu.Items.Add(source.IsService ? "Close the icon (the service keeps measuring)" : "Quit", null, async (_, _) => await QuitAsync());
-        _icon = new NotifyIcon { ContextMenuStrip = menu, Text = "Connection Analyzer", Icon = Draw(Health.Waiting), Visible = true };
+        _shown = Health.Waiting;
+        _icon = new NotifyIcon { ContextMenuStrip = menu, Text = "Connection Analyzer", Icon = _drawn = Draw(Health.Waiting), Visible = true };
         _icon.DoubleClick += (_, _) => Open();
 
         _clock.Tick += async (_, _) => await RefreshAsync();
@@ -203,8 +204,6 @@ public sealed class TrayApp : ApplicationContext
         MaximumSize = new Size(520, 0),
         Font = bold ? new Font(Control.DefaultFont.FontFamily, 11, FontStyle.Bold) : Control.DefaultFont,
     };
-
-    private static Label Line(bool bold) => Line("", bold);
 
     private static ListView Table(params (string Name, int Width)[] columns)
     {
