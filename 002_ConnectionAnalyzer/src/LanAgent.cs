@@ -153,7 +153,10 @@ public sealed class LanAgent(Website website)
                         test.Samples.Add(sample);
                     }, ending);
                 }
-                catch (Exception failed) when (failed is not OperationCanceledException)
+                catch (OperationCanceledException)
+                {
+                }
+                catch (Exception failed)
                 {
                     error = failed.Message;
                 }
