@@ -14,10 +14,7 @@ internal sealed class Running : IDisposable
 
     public Running(params string[] args)
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        Address = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
-        free.Stop();
+        Address = FreeAddress();
         site = new Site([Address, .. args], TextWriter.Synchronized(log));
         answering = site.RunAsync();
     }
@@ -34,6 +31,16 @@ internal sealed class Running : IDisposable
         var website = new Website(store, "test");
         await website.LinkAsync(Address, code);
         return (store, website);
+    }
+
+    /// <summary>An address on a loopback port that nothing listens on.</summary>
+    public static string FreeAddress()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        var address = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
+        free.Stop();
+        return address;
     }
 
     /// <summary>A store on a new folder of its own.</summary>

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using ConnectionAnalyzer;
 
 namespace ConnectionAnalyzer.Tests;
@@ -68,10 +67,7 @@ public class WebsiteTests
     public async Task A400SetsTheBatchAsideAndTellsWhy()
     {
         // A site that refuses every batch.
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        var address = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
-        free.Stop();
+        var address = Running.FreeAddress();
         using var refusing = new HttpListener { Prefixes = { address } };
         refusing.Start();
         var answering = Task.Run(async () =>
