@@ -135,8 +135,10 @@ public sealed partial class Pinger(string serverHost)
     /// <summary>Asks the operating system's own ping tool -- always there on macOS and Linux -- once for this address.</summary>
     private static async Task<double?> SystemPingAsync(IPAddress address)
     {
-        // "-n" prints numbers without name lookups; "-c 1" sends a single echo.
-        var start = new ProcessStartInfo("ping", ["-n", "-c", "1", "-W", "1", address.ToString()])
+        // "-n" prints numbers without name lookups; "-c 1" sends a single echo; "-W" waits one second,
+        // given in seconds on Linux and in milliseconds on macOS.
+        var wait = OperatingSystem.IsMacOS() ? Timeout.TotalMilliseconds : Timeout.TotalSeconds;
+        var start = new ProcessStartInfo("ping", ["-n", "-c", "1", "-W", wait.ToString(CultureInfo.InvariantCulture), address.ToString()])
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
