@@ -51,9 +51,9 @@ public sealed class Monitor
 
         var summariser = new Summariser();
         var slot = store.LoadSlot();
-        // A saved slot is resumed only if its start equals the current time floored to a multiple
-        // of Summariser.SlotMs. A slot from an earlier period is left unresumed.
-        if (slot is not null && slot.At == DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / Summariser.SlotMs * Summariser.SlotMs)
+        // A saved slot is resumed. One from an earlier period is closed by the first round, which
+        // stores its summaries.
+        if (slot is not null)
             summariser.Resume(slot);
 
         var outages = new OutageDetector();
