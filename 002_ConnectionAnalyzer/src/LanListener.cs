@@ -34,7 +34,10 @@ public sealed class LanListener : IDisposable
 	public void Remove(long test)
 	{
 		if (_tests.TryRemove(test, out var test_))
+		{
 			test_.Ending.Cancel();
+			test_.Ending.Dispose();
+		}
 	}
 
 	public bool Empty => _tests.IsEmpty;
