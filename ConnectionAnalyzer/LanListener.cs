@@ -17,11 +17,11 @@ public sealed class LanListener : IDisposable
 	readonly ConcurrentDictionary<long, (byte[] Key, CancellationTokenSource Ending)> _tests = new();
 	readonly ConcurrentDictionary<long, bool> _heard = new();
 
-	public LanListener(int port = 47123)
+	public LanListener(int port = LanAgent.Port)
 	{
 		_listener = new TcpListener(IPAddress.Any, port);
 		_listener.Start();
-		AcceptAsync();
+		_ = AcceptAsync();
 	}
 
 	public void Add(long test, byte[] key)
@@ -33,10 +33,10 @@ public sealed class LanListener : IDisposable
 
 	public void Remove(long test)
 	{
-		if (_tests.TryRemove(test, out var test_))
+		if (_tests.TryRemove(test, out var removed))
 		{
-			test_.Ending.Cancel();
-			test_.Ending.Dispose();
+			removed.Ending.Cancel();
+			removed.Ending.Dispose();
 		}
 	}
 
@@ -52,7 +52,7 @@ public sealed class LanListener : IDisposable
 			{
 				var client = await _listener.AcceptTcpClientAsync(_stop.Token);
 				if (_open < MostAtOnce)
-					ServeAsync(client);
+					_ = ServeAsync(client);
 				else
 					client.Dispose();
 			}
@@ -80,11 +80,11 @@ public sealed class LanListener : IDisposable
 				CancellationToken stop = default;
 				// Each key is compared in fixed time, and the loop never stops early. If two tests
 				// share a key, the last one found wins.
-				foreach (var (test, until) in _tests)
-					if (CryptographicOperations.FixedTimeEquals(hello.AsSpan(0, 32), until.Key))
+				foreach (var (test, entry) in _tests)
+					if (CryptographicOperations.FixedTimeEquals(hello.AsSpan(0, 32), entry.Key))
 					{
 						_heard[test] = true;
-						stop = until.Ending.Token;
+						stop = entry.Ending.Token;
 					}
 				if (stop == default)
 					return;
