@@ -71,24 +71,24 @@ public static class LanSender
 		}
 		void Tick()
 		{
-			var elapsed = clock.Elapsed; var present = (elapsed - previous).TotalSeconds;
+			var elapsed = clock.Elapsed; var interval = (elapsed - previous).TotalSeconds;
 			var gotDown = Interlocked.Read(ref down) - lastDown; var gotUp = Interlocked.Read(ref up) - lastUp;
 			// Ticks under 10 ms, and early ticks with no traffic, are skipped so a rate is never
 			// divided by a tiny interval.
-			if (present < 0.01 || present < 0.9 && gotDown + gotUp == 0)
+			if (interval < 0.01 || interval < 0.9 && gotDown + gotUp == 0)
 				return;
 			previous = elapsed; lastDown += gotDown; lastUp += gotUp;
 			// A stall needs a near-full second after the first tick, with a direction moving no
 			// bytes although it still wanted them before this tick. A direction that just reached
 			// its byte limit does not count.
-			bool stalled = ++second > 1 && present >= 0.9
+			bool stalled = ++second > 1 && interval >= 0.9
 				&& (phase.Down && Wanted(lastDown - gotDown) && gotDown == 0
 				|| phase.Up && Wanted(lastUp - gotUp) && gotUp == 0);
 			// A ping missed since the last tick also counts as a stall, and the exchange clears
 			// the flag.
 			if (Interlocked.Exchange(ref missed, 0) == 1 | stalled) stalls++;
 			// Each tick's rate is in megabits per second: 12,500,000 bytes in 1.0 s gives 100.
-			downSum += gotDown * 8.0 / 1_000_000 / present; upSum += gotUp * 8.0 / 1_000_000 / present; count++;
+			downSum += gotDown * 8.0 / 1_000_000 / interval; upSum += gotUp * 8.0 / 1_000_000 / interval; count++;
 			while (heartbeats.TryDequeue(out var delay)) heard.Add(delay);
 			if (count >= every) Report();
 		}
