@@ -151,17 +151,15 @@ public static class PipeHost
 
     private static async Task<Answer> AnswerAsync(Engine engine, Ask ask)
     {
-        string message;
         switch (ask.Op)
         {
             // Codes that are empty or longer than 20 characters, and unknown ops, fall through and
             // get only the current state.
             case "link" when ask.Code is { Length: > 0 and <= 20 }:
-                message = engine.State().Account is null
-                    ? await engine.LinkAsync(ask.Code)
-                    : "This computer is already on an account.";
                 // A link answer carries only the message, with no state.
-                return new Answer(null, message);
+                return new Answer(null, engine.State().Account is null
+                    ? await engine.LinkAsync(ask.Code)
+                    : "This computer is already on an account.");
             case "stoptest":
                 await engine.StopTestAsync();
                 break;

@@ -155,8 +155,7 @@ public sealed partial class Pinger(string serverHost)
         {
             var output = process.StandardOutput.ReadToEndAsync(limit.Token);
             // Both streams are drained so the tool cannot stall on a full error pipe.
-            Task[] tasks = [output, process.StandardError.ReadToEndAsync(limit.Token)];
-            await Task.WhenAll(tasks);
+            await Task.WhenAll(output, process.StandardError.ReadToEndAsync(limit.Token));
 
             var match = ReplyTime().Match(await output);
             // "time=12.4 ms" gives 12.4. No match, as when the echo was lost, gives null.

@@ -92,7 +92,7 @@ public static partial class Wifi
                 if (Query(handle, id, WlanIntfOperationCurrentRssi, 0) is { } dbm and < 0)
                     percent = Math.Max(percent ?? 0, Percent(dbm));
                 else if (Query(handle, id, WlanIntfOperationCurrentConnection, SignalQualityOffset) is { } quality)
-                    percent = Math.Max(percent ?? 0, Math.Clamp((double)quality, 0, 100));
+                    percent = Math.Max(percent ?? 0, Math.Clamp(quality, 0, 100));
             }
             return percent;
         }
