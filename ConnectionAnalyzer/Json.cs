@@ -13,17 +13,17 @@ namespace ConnectionAnalyzer;
 /// adding a <see cref="JsonSerializableAttribute"/> below.
 ///
 /// The app serializes with a camelCase naming policy
-/// (<see cref="JsonNames.Options"/>), so the JsonSourceGenerationOptions are
+/// throughout, so the JsonSourceGenerationOptions are
 /// set to match: generated metadata must agree with the runtime options or
 /// serialization would silently fall back to reflection.
 /// </summary>
 [JsonSourceGenerationOptions(PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase)]
-// Stored rollups (mirrors DDL.Summary).
+// Stored rollups.
 [JsonSerializable(typeof(Summary))]
-// monitor_event variants.
+// Outages, and the batch that uploads them with the rollups.
 [JsonSerializable(typeof(Outage))]
 [JsonSerializable(typeof(Upload))]
-// Public HTTP body shapes (DTO.cs).
+// Public HTTP body shapes.
 [JsonSerializable(typeof(LinkRequest))]
 [JsonSerializable(typeof(LinkAnswer))]
 [JsonSerializable(typeof(ErrorAnswer))]

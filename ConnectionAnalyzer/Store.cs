@@ -75,17 +75,17 @@ public sealed class Store
         File.Move(temp, this.settings, overwrite: true);
     }
 
-    /// <summary>Remembers the outage being watched by the Current tab, so quitting and starting again carries on.</summary>
+    /// <summary>Remembers the minute still being filled in, so quitting and starting again carries on.</summary>
     public void SaveSlot(OpenSlot slot)
         => File.WriteAllText(Path.Combine(this.Folder, "open-slot.json"), JsonSerializer.Serialize(slot, Json.Default.OpenSlot));
 
-    /// <summary>The outage the Current tab left in progress last time, or null when the books were closed.</summary>
+    /// <summary>The minute left in progress last time, or null when none was saved.</summary>
     public OpenSlot? LoadSlot()
     {
         var path = Path.Combine(this.Folder, "open-slot.json");
         try
         {
-            // An unreadable slot file counts as no outage left open.
+            // An unreadable slot file counts as no minute left open.
             return File.Exists(path) ? JsonSerializer.Deserialize<OpenSlot>(File.ReadAllText(path), Json.Default.OpenSlot) : null;
         }
         catch (JsonException)
